@@ -134,12 +134,12 @@ public class OBMENOAdsManager : MonoBehaviour
                 timerOW = 0;
                 if (OWAd == null)
                 {
-                    Debug.Log("OBMENOAdsManager/ Request RW in FixedUpdate");
+                    Debug.Log("OBMENOAdsManager/ Request OW in FixedUpdate");
                     Request_OW();
                 }
                 else
                 {
-                    Debug.Log("OBMENOAdsManager/ no RW to request in FixedUpdate, already loaded");
+                    Debug.Log("OBMENOAdsManager/ no OW to request in FixedUpdate, already loaded");
                 }
             }
         }
@@ -192,6 +192,13 @@ public class OBMENOAdsManager : MonoBehaviour
         FyberCallback.AdStarted += OnRWAdStarted;
         FyberCallback.AdFinished += OnRWAdFinished;
 
+        FyberCallback.AdAvailable += OnOWAdAvailable;
+        FyberCallback.AdNotAvailable += OnOWAdNotAvailable;
+        FyberCallback.RequestFail += OnOWRequestFail;
+
+        FyberCallback.AdStarted += OnOWAdStarted;
+        FyberCallback.AdFinished += OnOWAdFinished;
+
         FyberCallback.VirtualCurrencySuccess += OnCurrencyResponse;
         FyberCallback.VirtualCurrencyError += OnCurrencyErrorResponse;
     }
@@ -218,6 +225,13 @@ public class OBMENOAdsManager : MonoBehaviour
 
         FyberCallback.AdStarted -= OnRWAdStarted;
         FyberCallback.AdFinished -= OnRWAdFinished;
+
+        FyberCallback.AdAvailable -= OnOWAdAvailable;
+        FyberCallback.AdNotAvailable -= OnOWAdNotAvailable;
+        FyberCallback.RequestFail -= OnOWRequestFail;
+
+        FyberCallback.AdStarted -= OnOWAdStarted;
+        FyberCallback.AdFinished -= OnOWAdFinished;
 
         FyberCallback.VirtualCurrencySuccess -= OnCurrencyResponse;
         FyberCallback.VirtualCurrencyError -= OnCurrencyErrorResponse;
@@ -256,12 +270,14 @@ public class OBMENOAdsManager : MonoBehaviour
         Request_FS();
         Request_VC();
         Request_RW();
+        Request_OW();
     }
     void RequestNoBanner()
     {
         Request_FS();
         Request_VC();
         Request_RW();
+        Request_OW();
     }
 
     #endregion
@@ -460,11 +476,9 @@ public class OBMENOAdsManager : MonoBehaviour
         if (result.AdFormat == FyberPlugin.AdFormat.OFFER_WALL)
         {
             Debug.Log("Ofw closed with result: " + result.Status + " and message: " + result.Message);
+            VirtualCurrencyRequester.Create().Request();
+            Request_OW();
         }
-        // The currency balance is requested after the offer wall closes for any format, since the
-        // check is outside the format test.
-        VirtualCurrencyRequester.Create().Request();
-        Request_OW();
     }
 
     #endregion
@@ -541,7 +555,10 @@ public class OBMENOAdsManager : MonoBehaviour
 
     private void Request_OW()
     {
-
+        Debug.Log("OBMENOAdsManager/ request OW");
+        OfferWallRequester.Create().CloseOnRedirect(shouldCloseOfferwall).Request();
+        flagOW = true;
+        timerOW = 0;
     }
     public void Show_OW()
     {
@@ -581,9 +598,11 @@ public class OBMENOAdsManager : MonoBehaviour
 
     void PauseMusic()
     {
+        AudioListener.pause = true;
     }
     void ResumeMusic()
     {
+        AudioListener.pause = false;
     }
 
     void OnApplicationPause(bool pauseStatus)
