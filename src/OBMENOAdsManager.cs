@@ -50,6 +50,8 @@ public class OBMENOAdsManager : MonoBehaviour
         // Must run first so a duplicate instance is destroyed before it starts the SDK or
         // schedules requests.
         DontDestroyGO();
+        if (instance != this)
+            return;
         isNoAds = SecurePlayerPrefs.GetInt("noA", "YOUR_PREFS_KEY");
         // The SDK is started here, but ads are only requested ten seconds later through Invoke, so
         // nothing is shown before that delay.
