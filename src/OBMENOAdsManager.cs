@@ -55,7 +55,7 @@ public class OBMENOAdsManager : MonoBehaviour
         isNoAds = SecurePlayerPrefs.GetInt("noA", "YOUR_PREFS_KEY");
         // The SDK is started here, but ads are only requested ten seconds later through Invoke, so
         // nothing is shown before that delay.
-        SartFyberPlugin();
+        StartFyberPlugin();
         // While the tutorial flag is unset or true, the banner is skipped; full-screen and
         // rewarded ads are still requested.
         if (!PlayerPrefsX.GetBool("firsTimeTutOBMENO", true))
@@ -251,7 +251,7 @@ public class OBMENOAdsManager : MonoBehaviour
         instance = this;
         DontDestroyOnLoad(this.gameObject);
     }
-    void SartFyberPlugin()
+    void StartFyberPlugin()
     {
         FyberLogger.EnableLogging(true);
         // The device identifier doubles as the SDK user id, so rewards are tied to the device
