@@ -416,7 +416,7 @@ public class OBMENOAdsManager : MonoBehaviour
             // other message gives nothing, but a new video is requested in every case.
             if (result.Message == "CLOSE_FINISHED")
             {
-                RewardUSer();
+                RewardUser();
                 Debug.Log("OBMENOAdsManager/ RW complete Reward user");
             }
             else if (result.Message == "CLOSE_ABORTED")
@@ -531,7 +531,7 @@ public class OBMENOAdsManager : MonoBehaviour
     public void Request_RW()
     {
         Debug.Log("OBMENOAdsManager/ request RW");
-        // Passes the requester built in Request_VC; the reward is handled by RewardUSer, because
+        // Passes the requester built in Request_VC; the reward is handled by RewardUser, because
         // NotifyUserOnReward(false) turns off the SDK's own reward message.
         RewardedVideoRequester.Create().WithVirtualCurrencyRequester(virtualCurrencyRequester).Request();
         flagRW = true;
@@ -587,7 +587,7 @@ public class OBMENOAdsManager : MonoBehaviour
         timerInterstitial = 0;
     }
 
-    void RewardUSer()
+    void RewardUser()
     {
         // The reward goes to whichever dialog opened the video: the LifeFull dialog gets
         // ClickWatchVideo, anything else gets ClickFree. This requires AllDialogs.instance to
